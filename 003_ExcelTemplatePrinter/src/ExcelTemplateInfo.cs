@@ -177,6 +177,8 @@ namespace ExcelTemplatePrinter
             if (!CopyTemplate)
                 throw new Exception("非复制模板无法调用ResetTemplateName方法！");
 
+            // An alias that defaulted to the template name follows it, so the copy keeps its own name.
+            if (_alias == _templateName) _alias = newTemplateName;
             _templateName = newTemplateName;
         }
 

@@ -9,6 +9,7 @@ using System.IO;
 using System.Collections;
 
 using ExcelTemplatePrinter.Event;
+using ExcelTemplatePrinter.Interfaces;
 
 namespace ExcelTemplatePrinter
 {

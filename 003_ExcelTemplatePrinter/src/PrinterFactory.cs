@@ -22,7 +22,7 @@ namespace ExcelTemplatePrinter
                 if (cell == null)
                     throw new Exception("对应的单元格不能为Null值");
 
-                if (cell.CellType.Equals(NPOI.SS.UserModel.CellType.FORMULA) && !string.IsNullOrEmpty(cell.CellFormula))
+                if (cell.CellType.Equals(NPOI.SS.UserModel.CellType.Formula) && !string.IsNullOrEmpty(cell.CellFormula))
                     cellRowValue =new CellPrinters.FormulaCellPrinter(cell, context);
                 else
                 {

@@ -60,6 +60,8 @@ namespace ExcelTemplatePrinter
 
                 foreach (ICellPrinterContainer container in containers)
                 {
+                    if (container is Contianers.LoopRowCellPrinterContainer loopRowContainer)
+                        loopRowContainer.PrintingSheet += printingSheet;
                     container.PrintData(context);
                 }
             }

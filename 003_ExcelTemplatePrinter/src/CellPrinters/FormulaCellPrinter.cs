@@ -39,7 +39,7 @@ namespace ExcelTemplatePrinter.CellPrinters
     {
       // A cell holding a real formula keeps it, wrapped together with LoopCount; otherwise its
       // text is scanned for [name] variables.
-      if (!string.IsNullOrEmpty(cell.CellFormula))
+      if (cell.CellType == CellType.Formula)
       {
         this.formulaExpression = new FormulaExpression(cell.CellFormula, context.ExcelTemplateInfo.LoopCount);
       }

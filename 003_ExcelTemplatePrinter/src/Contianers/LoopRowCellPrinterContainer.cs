@@ -22,7 +22,7 @@ namespace ExcelTemplatePrinter.Contianers
     /// <summary>
     /// 打印sheet本事件（更新打印进度用）
     /// </summary>
-    private event PrintingSheetEventHandler PrintingSheet = null;
+    internal event PrintingSheetEventHandler PrintingSheet = null;
 
     /// <summary>
     /// 当前行索引
