@@ -28,6 +28,8 @@ namespace CysaDex.ReportDesigner
             paras.Add(new ReportParameter("Operater", "司磅员", typeof(string)));
             DesinerMainWin window = new DesinerMainWin(paras, null, new ReportService());
             window.ShowDialog();
+            // The designer was the only window, so closing it ends the program.
+            Shutdown();
         }
     }
 }

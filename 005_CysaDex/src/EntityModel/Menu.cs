@@ -1,0 +1,9 @@
+namespace CysaDex.EntityModel
+{
+    /// <summary>
+    /// 菜单（表Menu）
+    /// </summary>
+    public class Menu : BaseEntity
+    {
+    }
+}
