@@ -68,7 +68,7 @@ namespace CysaDex.DbHelper
                 if (DbType == DBType.Sqlite)            //Sqlite数据库
                 {
                     string dbName = "WiseWeight.db";
-                    var path = AppDomain.CurrentDomain.BaseDirectory + @"Data\DB\";
+                    var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "DB") + Path.DirectorySeparatorChar;
                     if (!Directory.Exists(path))
                     {
                         Directory.CreateDirectory(path);
