@@ -14,11 +14,11 @@ namespace CysaDex.Tests
         public DateTime? Arrived { get; set; }
     }
 
-    /// <summary>Every test that uses the program's database file runs in this collection, one at a time.</summary>
-    [CollectionDefinition("Database")]
-    public class DatabaseCollection { }
+    /// <summary>Tests that share the program folder, its database file or the environment run here, one at a time.</summary>
+    [CollectionDefinition("Shared")]
+    public class SharedCollection { }
 
-    [Collection("Database")]
+    [Collection("Shared")]
     public class SqlSugarHelperTests
     {
         static SqlSugarHelper Filled()

@@ -144,7 +144,7 @@ namespace CysaDex.Device.Camera
             try
             {
                 // The folder is <current directory>\cap\<yyyyMMdd>\, one per day of saving.
-                string infoPath = string.Format(@"{0}\cap\{1}\", System.IO.Directory.GetCurrentDirectory(), string.Format("{0:yyyyMMdd}", DateTime.Now));
+                string infoPath = Path.Combine(System.IO.Directory.GetCurrentDirectory(), "cap", string.Format("{0:yyyyMMdd}", DateTime.Now)) + Path.DirectorySeparatorChar;
                 if (System.IO.Directory.Exists(infoPath) == false) //当infoPath 目录不存在的时候
                 {
                     // CreateDirectory also creates any missing parent, such as cap.
