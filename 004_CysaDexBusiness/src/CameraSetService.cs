@@ -12,7 +12,7 @@ namespace CysaDex.Business
         public CameraSetService()
         {
             // Camera settings are read from the SQLite database.
-            dal = new SqlSugarHelper(DBType.SQLite);
+            dal = new SqlSugarHelper(DBType.Sqlite);
             TableName = "CameraSet";
             ExtendTableName = "CameraSet";
         }

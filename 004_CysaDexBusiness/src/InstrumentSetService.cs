@@ -10,7 +10,7 @@ namespace CysaDex.Business
         public InstrumentSetService()
         {
             // Instrument settings are stored in the SQLite database, not the default connection.
-            dal = new SqlSugarHelper(DBType.SQLite);
+            dal = new SqlSugarHelper(DBType.Sqlite);
             TableName = "InstrumentSet";
             ExtendTableName = "InstrumentSet";
         }

@@ -27,7 +27,7 @@ namespace CysaDex.Business
             if (LangBag == null)
             {
                 LangBag = new Dictionary<string, string>();
-                String path = AppDomain.CurrentDomain.BaseDirectory + "Lang\\en.xml";
+                String path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lang", "en.xml");
                 System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument(); //创建一个XML文档对象
                 System.Xml.XmlReaderSettings set = new System.Xml.XmlReaderSettings();
                 // Comments are skipped so that only elements remain under Root for the cast below.

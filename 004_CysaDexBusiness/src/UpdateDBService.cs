@@ -46,7 +46,7 @@ namespace CysaDex.Business
         /// <returns></returns>
         private bool UpdateLocSqliteDb(ref string Msg)
         {
-            string path = AppDomain.CurrentDomain.BaseDirectory + @"Data\SQL\LocalCfg.xml";
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SQL", "LocalCfg.xml");
             bool result = BaseUpdataSqliteDb(path, ref Msg);
             return result;
         }
@@ -62,14 +62,14 @@ namespace CysaDex.Business
             {
                 try
                 {
-                    string path = AppDomain.CurrentDomain.BaseDirectory + @"Data\SQL\WiseWeight.xml";
+                    string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SQL", "WiseWeight.xml");
                     BaseUpdataSqliteDb(path, ref Msg);
 
                     #region 更新初始数据
 
                     string tt;
                     StringBuilder sb = new StringBuilder();
-                    string pathsql = AppDomain.CurrentDomain.BaseDirectory + @"Data\SQL\Sqlite.sql";
+                    string pathsql = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SQL", "Sqlite.sql");
                     using (StreamReader sr = new StreamReader(pathsql))
                     {
                         while ((tt = sr.ReadLine()) != null)
@@ -224,7 +224,7 @@ namespace CysaDex.Business
                     db.Ado.ExecuteCommand(sql);
 
                     dalSqlServer = new SqlSugarHelper(DBType.SqlServer);
-                    string path = AppDomain.CurrentDomain.BaseDirectory + @"Data\SQL\WiseWeight.xml";
+                    string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SQL", "WiseWeight.xml");
                     List<DBTable> tables = GetDBTableList(path, ref Msg);
                     string fieldstr = "";
                     DataTable dt;
@@ -323,7 +323,7 @@ namespace CysaDex.Business
                         //执行数据添加方案
 
                         StringBuilder sb = new StringBuilder();
-                        string pathsql = AppDomain.CurrentDomain.BaseDirectory + @"Data\SQL\SqlServer.sql";
+                        string pathsql = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SQL", "SqlServer.sql");
                         using (StreamReader sr = new StreamReader(pathsql))
                         {
                             while ((fieldstr = sr.ReadLine()) != null)

@@ -1,6 +1,4 @@
-using ExcelTemplatePrinter.DataSource;
 using CysaDex.Components;
-using CysaDex.Components.DataSourceService;
 using CysaDex.EntityModel;
 using CysaDex.EntityModel.Record;
 using CysaDex.Utility;

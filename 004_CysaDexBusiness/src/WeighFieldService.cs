@@ -92,7 +92,7 @@ namespace CysaDex.Business
             // Field names go into the SQL text as they are, and each time column keeps its own
             // name as alias so callers can read it by field name.
             List<WeighField> lstType = dal.db.Queryable<WeighField>().Where(p => p.IsUsed == 1).OrderBy(p => p.OrderIndex, SqlSugar.OrderByType.Asc).ToList();
-            if (SqlSugarHelper.DbType == DBType.SQLite)//Sqlite
+            if (SqlSugarHelper.DbType == DBType.Sqlite)//Sqlite
             {
                 foreach (var item in lstType)
                 {
@@ -153,7 +153,7 @@ namespace CysaDex.Business
         {
             StringBuilder stb = new StringBuilder();
             List<WeighField> lstType = dal.db.Queryable<WeighField>().Where(p => p.IsUsed == 1).OrderBy(p => p.OrderIndex, SqlSugar.OrderByType.Asc).ToList();
-            if (SqlSugarHelper.DbType == DBType.SQLite)//Sqlite
+            if (SqlSugarHelper.DbType == DBType.Sqlite)//Sqlite
             {
                 foreach (var item in lstType)
                 {
@@ -279,7 +279,7 @@ namespace CysaDex.Business
                 string DataType = "";
                 string sql = "";
                 // A DataType label other than the four below leaves the column type empty.
-                if (SqlSugarHelper.DbType == DBType.SQLite)//Sqlite
+                if (SqlSugarHelper.DbType == DBType.Sqlite)//Sqlite
                 {
                     if (entity.DataType == "文本")
                     {

@@ -496,14 +496,14 @@ namespace CysaDex.Business
                 }
                 var WeighNOCode = dictConfig["WeighNOCode"];
                 string DateSign = "";
-                // "year" gives yyyy, "month" gives yyyyMM, and any other value gives yyyyMMdd. The
-                // counter row is keyed by DateSign, so numbering starts again at 1 in each new
-                // period. The same config value also becomes the number's prefix below.
-                if (dictConfig["WeighNOCode"] == "year")
+                // WeighNOMode "year" gives yyyy, "month" gives yyyyMM, and any other value gives
+                // yyyyMMdd. The counter row is keyed by DateSign, so numbering starts again at 1 in
+                // each new period. WeighNOCode is the number's prefix below.
+                if (dictConfig["WeighNOMode"] == "year")
                 {
                     DateSign = DateTime.Now.ToString("yyyy");
                 }
-                else if (dictConfig["WeighNOCode"] == "month")
+                else if (dictConfig["WeighNOMode"] == "month")
                 {
                     DateSign = DateTime.Now.ToString("yyyyMM");
                 }
@@ -532,9 +532,9 @@ namespace CysaDex.Business
                     dal.db.Insertable<SystemNO>(result).ExecuteCommand();
                 }
 
-                // Suppose WeighNOCode is "month" and WeighNOLength is 4. The seventh number in a
-                // month is then "month" + yyyyMM + "0007". PadLeft never shortens, so a counter of
-                // 12345 still gives five digits.
+                // Suppose WeighNOCode is "CZ", WeighNOMode is "month" and WeighNOLength is 4. The
+                // seventh number in a month is then "CZ" + yyyyMM + "0007". PadLeft never shortens,
+                // so a counter of 12345 still gives five digits.
                 WeighNO = WeighNOCode + DateSign + MaxValue.ToString().PadLeft(Length, '0');
                 dal.db.Ado.CommitTran();
             }
@@ -645,7 +645,7 @@ namespace CysaDex.Business
             param.Orders = "TotalVehicle desc";
             int totalCount = 0;
             string ExceptCol = "";
-            DataTable dtGet = dal.GetDataTablePageList(param.Table, "*", param.Orders, param.PageSize, param.PageIndex, ref totalCount, ExceptCol, args.ToArray());
+            DataTable dtGet = dal.GetDataTablePageList(param.Table, "*", param.Orders, param.PageSize, param.PageIndex, out totalCount, ExceptCol, args.ToArray());
             return new ResultEntity<DataTable>() { Result = dtGet != null, AllCount = totalCount, Data = dtGet, Msg = "" };
         }
 
