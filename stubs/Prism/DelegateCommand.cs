@@ -10,29 +10,25 @@ namespace Microsoft.Practices.Prism.Commands
     public class DelegateCommand<T> : ICommand
     {
         private readonly Action<T> m_execute;
-        private readonly Func<T, bool> m_canExecute;
 
-        public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod = null)
+        public DelegateCommand(Action<T> executeMethod)
         {
             m_execute = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            m_canExecute = canExecuteMethod;
         }
 
-        public event EventHandler CanExecuteChanged;
+        /// <summary>
+        /// The command can always execute, so this is never raised.
+        /// </summary>
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         public bool CanExecute(object parameter)
         {
-            return m_canExecute == null || m_canExecute((T)parameter);
+            return true;
         }
 
         public void Execute(object parameter)
         {
             m_execute((T)parameter);
-        }
-
-        public void RaiseCanExecuteChanged()
-        {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

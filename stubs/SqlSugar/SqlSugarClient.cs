@@ -71,7 +71,7 @@ namespace SqlSugar
             Ado = new AdoProvider(this);
         }
 
-        public ConnectionConfig CurrentConnectionConfig { get; private set; }
+        internal ConnectionConfig CurrentConnectionConfig { get; private set; }
 
         public AdoProvider Ado { get; private set; }
 
