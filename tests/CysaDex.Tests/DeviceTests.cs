@@ -58,7 +58,7 @@ namespace CysaDex.Tests
     [Collection("Shared")]
     public class DeviceTests
     {
-        static string TodayLog => File.ReadAllText(Path.Combine(SysLog.LogDirectory, DateTime.Now.ToString("yyyyMMdd") + ".log"));
+        internal static string TodayLog => File.ReadAllText(Path.Combine(SysLog.LogDirectory, DateTime.Now.ToString("yyyyMMdd") + ".log"));
 
         [Fact]
         public void CameraCapturesTheStandInPictureAndSavesIt()

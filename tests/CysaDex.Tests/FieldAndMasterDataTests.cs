@@ -27,7 +27,7 @@ namespace CysaDex.Tests
             Assert.Equal(0, fields.AddEntity(new WeighField { FieldName = "2 Axles; drop table WeighRecord", DataType = "整数" }));
             Assert.Equal(0, fields.AddEntity(new WeighField { FieldName = "Axles", DataType = "整数" }));
             Assert.Equal(1, fields.GetList(null).Count(f => f.FieldName == "Axles"));
-            Assert.Contains("【添加称重字段】字段名无效：2 Axles", File.ReadAllText(Path.Combine(SysLog.LogDirectory, DateTime.Now.ToString("yyyyMMdd") + ".log")));
+            Assert.Contains("【添加称重字段】字段名无效：2 Axles", DeviceTests.TodayLog);
         }
 
         [Fact]

@@ -67,8 +67,6 @@ namespace CysaDex.Tests
         public void BadStatementGivesNullZeroCountAndLogLine()
         {
             var helper = Filled();
-            string log = Path.Combine(SysLog.LogDirectory, DateTime.Now.ToString("yyyyMMdd") + ".log");
-
             Assert.Null(helper.GetList<Truck>("NoSuchTable", "*", null, 0, null));
             Assert.Null(helper.GetDataTable("Truck", "NoSuchColumn", null, 0, null));
             Assert.Null(helper.GetPageList<Truck>("Truck", "*", "NoSuchColumn", 3, 1, out int count, null));
@@ -76,7 +74,7 @@ namespace CysaDex.Tests
             Assert.Null(helper.GetDataTablePageList("Truck", "*", "Plate", 3, 1, out count, "NoSuchColumn = {0}", 1));
             Assert.Equal(0, count);
 
-            string[] lines = File.ReadAllLines(log);
+            string[] lines = DeviceTests.TodayLog.Split('\n');
             foreach (var marker in new[] { "【GetList<T>】", "【GetDataTable】", "【GetPageList<T>】", "【GetDataTablePageList】" })
                 Assert.Contains(lines, l => l.Contains("[ERROR] " + marker) && l.Contains("NoSuch"));
         }
