@@ -260,7 +260,7 @@ namespace CysaDex.ReportDesigner
             menu.Items.Add(CreateReportsMenu("预览磅单", x =>
             {
                 string message;
-                Window preview = ReportService.PrintPreview(x.Uri, dataItems.ToDictionary(p => p.Key, p => p.Value), out message);
+                Window preview = ReportService.PrintPreview(x.Uri, dataItems.Where(p => p.Value != null).ToDictionary(p => p.Key, p => p.Value), out message);
                 if (preview == null)
                     Splash.Show(message ?? "预览失败");
                 else

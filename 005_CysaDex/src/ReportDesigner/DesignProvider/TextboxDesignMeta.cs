@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using UIStudio;
@@ -10,6 +11,8 @@ using System.ComponentModel;
 using ZXing;
 using ZXing.QrCode;
 using Microsoft.Win32;
+using CysaDex.EntityModel.Utility;
+using CysaDex.Utility;
 
 namespace CysaDex.ReportDesigner.DesignProvider
 {
@@ -91,6 +94,26 @@ namespace CysaDex.ReportDesigner.DesignProvider
         /// <param name="sender"></param>
         private void BindData_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            TextBox text = sender as TextBox;
+            if (text == null || BindDataItems == null)
+            {
+                return;
+            }
+            string title = "数据项";
+            BasicParamItem paramItem = new BasicParamItem(null, title, text.Tag as string, DataType.STR)
+            {
+                DataSource = BindDataItems.Select(x => new KeyValueData { Key = x.Key, Value = x.DisplayName }).ToList()
+            };
+            BaseInputView bindForm = new BaseInputView("绑定数据项", new List<BasicParamItem> { paramItem });
+            bindForm.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            bindForm.ShowDialog();
+            ReportParameter selected = bindForm.InputValues == null ? null : BindDataItems.FirstOrDefault(x => x.Key == bindForm.InputValues[title]);
+            if (selected != null)
+            {
+                text.Tag = selected.Key;
+                text.Text = selected.DisplayName;
+                text.ToolTip = selected.Comment;
+            }
         }
         /// <summary>
         /// 绑定数据项
