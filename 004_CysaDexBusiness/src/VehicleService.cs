@@ -29,7 +29,7 @@ namespace CysaDex.Business
         }
 
         /// <summary>
-        /// 根据车牌号新增车辆，已有则修改其皮重
+        /// 根据车牌号新增车辆，已有且给了皮重则修改其皮重
         /// </summary>
         public bool Update(Vehicle entity)
         {
@@ -37,6 +37,10 @@ namespace CysaDex.Business
             if (par == null)
             {
                 return dal.db.Insertable(entity).ExecuteCommand() > 0;
+            }
+            else if (entity.CarWeigh == null)
+            {
+                return true;
             }
             else
             {

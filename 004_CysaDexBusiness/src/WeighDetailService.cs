@@ -265,7 +265,7 @@ namespace CysaDex.Business
                 }
                 result = dal.db.Ado.ExecuteCommand(sqlsb.ToString(), listParam.ToArray()) > 0;
                 var info = result ? "保存重量成功" : "保存重量失败";
-                InsertOLog(userNow, info, "单号：" + WeighNO + weight);
+                InsertOLog(userNow, info, "单号：" + recordDict["WeighNO"] + weight);
             }
             else
             {

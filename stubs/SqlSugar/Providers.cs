@@ -88,6 +88,8 @@ namespace SqlSugar
         {
             List<PropertyInfo> properties = SqlBuilder.ColumnProperties(typeof(T), schema.Columns.Where(c => c != schema.Identity));
             parameters = properties.Select((p, i) => new SugarParameter("@c" + i, p.GetValue(entity))).ToList();
+            if (properties.Count == 0)
+                return "insert into " + m_client.Quote(schema.Name) + " default values";
             return "insert into " + m_client.Quote(schema.Name) + " (" + string.Join(", ", properties.Select(p => m_client.Quote(p.Name)))
                 + ") values (" + string.Join(", ", parameters.Select(p => p.ParameterName)) + ")";
         }

@@ -122,6 +122,10 @@ namespace CysaDex.Tests
 
             Assert.Equal("6*7", sheet.GetRow(0).GetCell(0).CellFormula);
             Assert.Equal("SUM(F2:H6)", sheet.GetRow(6).GetCell(5).CellFormula);
+
+            // Filled from one record there are no loop rows: a one-row range stays as written.
+            var one = Template(wb => wb.GetSheet("One").GetRow(0).CreateCell(2).SetCellFormula("SUM(A1:B1)"), ("One", new[] { new[] { "<Net>", "<Net>" } }));
+            Assert.Equal("SUM(A1:B1)", Print(one, new[] { new ExcelTemplateInfo("One", null, Trucks(1), 0) }, null).GetSheet("One").GetRow(0).GetCell(2).CellFormula);
         }
 
         [Fact]

@@ -152,6 +152,8 @@ namespace CysaDex.Tests
             Assert.True(goods.DeleteEntity(id, id - 1));
             Assert.False(goods.DeleteEntity(id));
             Assert.Equal(4, goods.GetGoods().Count);
+            // A table with only its identity still takes a row.
+            Assert.Equal(1, new MenuService().AddEntity(new Menu()));
         }
 
         [Fact]

@@ -91,6 +91,7 @@ namespace CysaDex.Tests
             var added = details.GetWeighDetailPageList(Records(plate: "B1"));
             Assert.Equal(("补录称重", 2L), ((string)added.Data.Rows[0]["DataSourceText"], (long)added.Data.Rows[0]["DataSource"]));
             Assert.Contains(bridge.Vehicles.GetList(null), v => v.PlateNumber == "京B1");
+            Assert.StartsWith("单号：" + added.Data.Rows[0]["WeighNO"] + "  皮重：9000", (string)Weighbridge.Query("select DoWhat from OperationLog where EventName = '保存重量成功'").Rows[0][0]);
         }
 
         [Fact]

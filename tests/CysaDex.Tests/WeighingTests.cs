@@ -115,6 +115,9 @@ namespace CysaDex.Tests
             bridge.Weigh(Weighbridge.Form("京C3", "8100", "", "", ("GoodsName", "砂"), ("InCompany", "甲"), ("Driver", "老王")), weighMode: 1);
             Assert.Equal(8100d, bridge.Vehicles.GetList(null).Single().CarWeigh);
             Assert.Equal((3, 1, 1), (bridge.Companies.GetList(null).Count, bridge.Goods.GetGoods().Count, bridge.History.GetList(null).Count));
+            // A first weighing in WeighMode 0 gives no tare and leaves the stored one.
+            bridge.Weigh(Weighbridge.Form("京C3", "", "30000"));
+            Assert.Equal(8100d, bridge.Vehicles.GetList(null).Single().CarWeigh);
 
             var Values = (Func<string, string[]>)(field => bridge.Records.GetBaseDataWeight(field, bridge.History, bridge.Goods, bridge.Companies, bridge.Vehicles).Select(k => k.Key + "=" + k.Value).ToArray());
             Assert.Equal(new[] { "京C3=京C3" }, Values("PlateNumber"));

@@ -38,7 +38,7 @@ namespace ExcelTemplatePrinter.Expressions
 
         /// <summary>
         /// 返回替换后的Formula
-        /// 替换Formula里面的左右轴上下轴集合标示符(例如F2:H2,改成F2:H2+(_loopCount-1))
+        /// 替换Formula里面的左右轴上下轴集合标示符(例如F2:H2,改成F2:H2+(_loopCount-1))，没有循环行时不变
         /// </summary>
         /// <returns>替换后的Formula</returns>
         public string GetFormatExpression() 
@@ -103,7 +103,7 @@ namespace ExcelTemplatePrinter.Expressions
                     firstCellRowIndex = GetCellRowIndex(cell);
                     lastCellRowIndex = GetCellRowIndex(cell2);
 
-                    if (firstCellRowIndex >= 0 && lastCellRowIndex >= 0 && firstCellRowIndex == lastCellRowIndex)
+                    if (this._loopCount > 0 && firstCellRowIndex >= 0 && lastCellRowIndex >= 0 && firstCellRowIndex == lastCellRowIndex)
                     {
                         // Replace rewrites every occurrence of the same range text. Only the
                         // digits of the end cell change, e.g. "H2" becomes "H6".
