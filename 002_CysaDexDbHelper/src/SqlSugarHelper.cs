@@ -33,9 +33,14 @@ namespace CysaDex.DbHelper
 
 
         /// <summary>
-        /// 数据库类型
+        /// 数据库类型：按VersionType的版本（主数据库）
         /// </summary>
-        public static DBType DbType;
+        public static DBType DbType = System.Configuration.ConfigurationManager.AppSettings["VersionType"] == "单机版" ? DBType.Sqlite : DBType.SqlServer;
+
+        /// <summary>
+        /// 本实例的数据库类型
+        /// </summary>
+        private DBType dbType;
 
         /// <summary>
         /// 构造函数
@@ -43,7 +48,7 @@ namespace CysaDex.DbHelper
         public SqlSugarHelper()
         {
             var verType = System.Configuration.ConfigurationManager.AppSettings["VersionType"];
-            DbType = verType == "单机版" ? DBType.Sqlite : DBType.SqlServer;
+            DbType = dbType = verType == "单机版" ? DBType.Sqlite : DBType.SqlServer;
             InsSqlSugarHelper();
         }
 
@@ -53,7 +58,7 @@ namespace CysaDex.DbHelper
         /// <param name="_dbType">数据库类型</param>
         public SqlSugarHelper(DBType _dbType)
         {
-            DbType = _dbType;
+            dbType = _dbType;
             InsSqlSugarHelper();
         }
 
@@ -65,7 +70,7 @@ namespace CysaDex.DbHelper
         {
             try
             {
-                if (DbType == DBType.Sqlite)            //Sqlite数据库
+                if (dbType == DBType.Sqlite)            //Sqlite数据库
                 {
                     string dbName = "WiseWeight.db";
                     var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "DB") + Path.DirectorySeparatorChar;
@@ -117,7 +122,7 @@ namespace CysaDex.DbHelper
                 strWhere = SqlStatementParametered(strWhere);
                 List<SugarParameter> sugarParameter = ChangeSugarParameter(parameterValue);
                 StringBuilder sb = new StringBuilder();
-                if (DbType == DBType.Sqlite)            //Sqlite数据库
+                if (dbType == DBType.Sqlite)            //Sqlite数据库
                 {
                     if (!string.IsNullOrEmpty(orders))
                         orders = " order by " + orders + " ";
@@ -167,7 +172,7 @@ namespace CysaDex.DbHelper
                 List<SugarParameter> sugarParameter = ChangeSugarParameter(parameterValue);
                 StringBuilder sb = new StringBuilder();
 
-                if (DbType == DBType.Sqlite)            //Sqlite数据库
+                if (dbType == DBType.Sqlite)            //Sqlite数据库
                 {
                     if (!string.IsNullOrEmpty(orders))
                         orders = " order by " + orders + " ";
@@ -224,7 +229,7 @@ namespace CysaDex.DbHelper
                 tblName = SqlStatementParametered(tblName);
                 strWhere = SqlStatementParametered(strWhere);
                 List<SugarParameter> sugarParameter = ChangeSugarParameter(parameterValue);
-                if (DbType == DBType.Sqlite)            //Sqlite数据库
+                if (dbType == DBType.Sqlite)            //Sqlite数据库
                 {
                     string strWhereDe = "";
                     if (!string.IsNullOrEmpty(strWhere))
@@ -280,7 +285,7 @@ namespace CysaDex.DbHelper
                 tblName = SqlStatementParametered(tblName);
                 strWhere = SqlStatementParametered(strWhere);
                 List<SugarParameter> sugarParameter = ChangeSugarParameter(parameterValue);
-                if (DbType == DBType.Sqlite)            //Sqlite数据库
+                if (dbType == DBType.Sqlite)            //Sqlite数据库
                 {
                     string strWhereDe = "";
                     if (!string.IsNullOrEmpty(strWhere))

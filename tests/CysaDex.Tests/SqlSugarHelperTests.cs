@@ -1,6 +1,8 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using CysaDex.Business;
 using CysaDex.DbHelper;
 using CysaDex.Utility;
 using Xunit;
@@ -36,6 +38,40 @@ namespace CysaDex.Tests
             Filled();
             Assert.Equal(DBType.Sqlite, SqlSugarHelper.DbType);
             Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "DB", "WiseWeight.db")));
+        }
+
+        static void SetEdition(string versionType)
+        {
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings["VersionType"].Value = versionType;
+            config.Save();
+            ConfigurationManager.RefreshSection("appSettings");
+        }
+
+        [Fact]
+        public void NetworkEditionKeepsItsTypeWhenLocalHelpersAreMade()
+        {
+            Filled();
+            SetEdition("网络版");
+            try
+            {
+                var local = new SqlSugarHelper(DBType.Sqlite);
+                new SqlSugarHelper();
+                new CameraSetService();
+                new InstrumentSetService();
+                var update = new UpdateDBService();
+                Assert.Equal(DBType.SqlServer, SqlSugarHelper.DbType);
+                Assert.Equal("A1", local.GetList<Truck>("Truck", "Plate", "Plate", 1, null).Single().Plate);
+
+                string msg = "";
+                Assert.False(update.UpdateDb(ref msg));
+                Assert.Contains("【更新sqlserver数据库】", DeviceTests.TodayLog);
+            }
+            finally
+            {
+                SetEdition("单机版");
+                new SqlSugarHelper();
+            }
         }
 
         [Fact]
