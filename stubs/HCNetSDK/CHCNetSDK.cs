@@ -13,10 +13,10 @@ namespace CysaDex.Device.Camera
         /// Error codes the stand-in sets: a bad parameter, a user id that is not logged in, a
         /// buffer that is too small, and a picture file that cannot be read.
         /// </summary>
-        public const uint NET_DVR_PARAMETER_ERROR = 17;
-        public const uint NET_DVR_NOTLOGIN = 47;
-        public const uint NET_DVR_NOENOUGH_BUF = 43;
-        public const uint NET_DVR_PICTURE_ERROR = 35;
+        private const uint NET_DVR_PARAMETER_ERROR = 17;
+        private const uint NET_DVR_NOTLOGIN = 47;
+        private const uint NET_DVR_NOENOUGH_BUF = 43;
+        private const uint NET_DVR_PICTURE_ERROR = 35;
 
         private static uint m_lastError = 0;
         private static int m_nextUserId = 0;
@@ -69,8 +69,6 @@ namespace CysaDex.Device.Camera
 
         public static int NET_DVR_RealPlay_V40(int iUserID, ref NET_DVR_PREVIEWINFO lpPreviewInfo, REALDATACALLBACK fRealDataCallBack_V30, IntPtr pUser)
         {
-            if (iUserID < 0 || iUserID >= m_nextUserId)
-                return Fail(NET_DVR_NOTLOGIN);
             return m_nextRealHandle++;
         }
 

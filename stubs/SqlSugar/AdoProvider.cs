@@ -118,7 +118,6 @@ namespace SqlSugar
         private object ToDbValue(object value)
         {
             if (value == null) return DBNull.Value;
-            if (value.GetType().IsEnum) return Convert.ToInt32(value);
             // Microsoft.Data.Sqlite would store decimals as text.
             if (value is decimal && !m_client.IsSqlServer) return Convert.ToDouble(value);
             return value;
@@ -180,9 +179,6 @@ namespace SqlSugar
             if (target.IsInstanceOfType(value)) return value;
             if (target == typeof(string)) return Convert.ToString(value, CultureInfo.InvariantCulture);
             if (target == typeof(DateTime) && value is string) return DateTime.Parse((string)value, CultureInfo.InvariantCulture);
-            if (target.IsEnum) return Enum.ToObject(target, Convert.ToInt64(value, CultureInfo.InvariantCulture));
-            if (target == typeof(Guid)) return Guid.Parse(Convert.ToString(value));
-            if (target == typeof(bool) && value is string) return (string)value == "1" || bool.Parse((string)value);
             return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
         }
     }

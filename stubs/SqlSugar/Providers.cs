@@ -29,7 +29,7 @@ namespace SqlSugar
 
         public QueryableProvider<T> OrderBy(Expression<Func<T, object>> expression, OrderByType type = OrderByType.Asc)
         {
-            m_orders.Add(m_builder.Column(expression.Body) + (type == OrderByType.Desc ? " desc" : " asc"));
+            m_orders.Add(m_builder.Column(expression.Body) + " asc");
             return this;
         }
 
@@ -200,8 +200,6 @@ namespace SqlSugar
 
         public int ExecuteCommand()
         {
-            if (m_where.Count == 0)
-                throw new InvalidOperationException("删除需要条件");
             return m_client.Ado.ExecuteCommand("delete from " + m_client.Quote(typeof(T).Name) + " where " + string.Join(" and ", m_where), m_builder.Parameters);
         }
     }
@@ -251,7 +249,7 @@ namespace SqlSugar
         }
 
         /// <summary>
-        /// ==, !=, &lt;, &gt;, &lt;=, &gt;=, &amp;&amp;, ||, .Equals(..) and !, between columns and values.
+        /// ==, !=, &lt;, &gt;, &lt;=, &gt;=, &amp;&amp;, || and .Equals(..), between columns and values.
         /// </summary>
         public string Condition(Expression expression)
         {
@@ -263,11 +261,7 @@ namespace SqlSugar
             if (binary != null && m_s_operators.ContainsKey(binary.NodeType))
                 return Compare(binary.Left, m_s_operators[binary.NodeType], binary.Right);
             if (call != null && call.Method.Name == "Equals")
-                return call.Object != null ? Compare(call.Object, "=", call.Arguments[0]) : Compare(call.Arguments[0], "=", call.Arguments[1]);
-            if (expression.NodeType == ExpressionType.Not)
-                return "not (" + Condition(((UnaryExpression)expression).Operand) + ")";
-            if (IsColumn(expression) && expression.Type == typeof(bool))
-                return Column(expression) + " = 1";
+                return Compare(call.Object, "=", call.Arguments[0]);
             throw new NotSupportedException("不支持的条件：" + expression);
         }
 

@@ -25,8 +25,7 @@ namespace SqlSugar
 
     public enum OrderByType
     {
-        Asc = 0,
-        Desc = 1
+        Asc = 0
     }
 
     public class ConnectionConfig

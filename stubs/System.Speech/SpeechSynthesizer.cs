@@ -9,7 +9,7 @@ using System.Threading;
 
 namespace System.Speech.Synthesis
 {
-    public class SpeechSynthesizer : IDisposable
+    public class SpeechSynthesizer
     {
         private static int m_s_count = 0;
         private int m_rate = 0;
@@ -60,10 +60,6 @@ namespace System.Speech.Synthesis
             Process process = Start(textToSpeak);
             process.EnableRaisingEvents = true;
             process.Exited += (s, e) => process.Dispose();
-        }
-
-        public void Dispose()
-        {
         }
 
         private Process Start(string text)

@@ -21,8 +21,9 @@ trap 'kill $socat_pid 2>/dev/null; rm -rf "$dir"' EXIT
 trap 'exit 0' TERM INT
 while [ ! -e "$dir/scale" ] || [ ! -e "$dir/port" ]; do sleep 0.05; done
 
-# The raw reading is the weight divided by DotPercent, zero-padded to the digit count.
-digits=$(awk -v w="$weight" -v d="$dot" -v n="$length" 'BEGIN { printf "%0" n "d", int(w / d + 0.5) }')
+# The raw reading is the weight divided by DotPercent, rounded half away from zero, zero-padded to
+# the digit count.
+digits=$(awk -v w="$weight" -v d="$dot" -v n="$length" 'BEGIN { r = w / d; printf "%0" n "d", r < 0 ? -int(-r + 0.5) : int(r + 0.5) }')
 [ "$sequence" = 反序 ] && digits=$(rev <<< "$digits")
 frame=$(sed 's/../\\x&/g' <<< "$noise")
 for ((i = 0; i < count; i++)); do
@@ -35,7 +36,10 @@ done
 
 echo "$dir/port"
 exec 3>"$dir/scale"
+# Each write runs in the background and is waited for, so a TERM ends the script even while nobody
+# reads the port and the write blocks.
 while true; do
-  printf "$frame" >&3
+  printf "$frame" >&3 2>/dev/null &
+  wait $!
   sleep "$interval"
 done

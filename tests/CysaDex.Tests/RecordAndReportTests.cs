@@ -95,7 +95,7 @@ namespace CysaDex.Tests
         }
 
         [Fact]
-        public void RecordReportHasTotalsOrNoData()
+        public void ExportsHaveTotalsOrNoData()
         {
             Trucks();
             var details = new WeighDetailService();
@@ -112,6 +112,23 @@ namespace CysaDex.Tests
             var none = details.ExportForRecordReport(param, path + "x");
             Assert.Equal((false, "没有数据"), (none.Result, none.Msg));
             Assert.False(File.Exists(path + "x"));
+
+            var weights = new WeighFieldService().GetAllWeightFormFieldList("小数");
+            var report = new ReportParam { StartTime = DateTime.Today, EndTime = DateTime.Today, CountType = 1, PageSize = 10, PageIndex = 1 };
+            Assert.True(new WeighRecordService().ExportForReport(report, path, weights).Result);
+            sheet = new HSSFWorkbook(File.OpenRead(path)).GetSheetAt(0);
+            Assert.Equal(new[] { "名称", "总皮重", "总毛重", "总净重", "总车次" }, sheet.GetRow(1).Cells.Select(c => c.StringCellValue));
+            Assert.Equal("合计:   总 皮重 : 43000    总 毛重 : 108000    总 净重 : 65000    总车次 : 4   ", sheet.GetRow(sheet.LastRowNum).GetCell(0).StringCellValue);
+
+            var service = new MonthDayWeighDataService();
+            var dayParam = new DayMonthWeighRecordParam { DayMonthMode = "0", Time = DateTime.Today, OrderByType = "GoodsName", TimeType = "OutTime", ShowCols = "*", PageSize = 1, PageIndex = 2 };
+            Assert.True(service.ExportForMonDayReport(dayParam, path).Result);
+            sheet = new HSSFWorkbook(File.OpenRead(path)).GetSheetAt(0);
+            Assert.Equal("客户名称", sheet.GetRow(1).GetCell(0).StringCellValue);
+            Assert.Equal("合计：  总净重：65000    总皮重：43000   总毛重：108000    总车次：4", sheet.GetRow(4).GetCell(0).StringCellValue);
+
+            dayParam.TimeType = "OutTime; drop table WeighRecord";
+            Assert.Throws<ArgumentException>(() => service.GetPageListForMonDayReport(dayParam));
         }
 
         [Theory]
@@ -130,12 +147,6 @@ namespace CysaDex.Tests
             var rows = page.Data.Rows.Cast<DataRow>().Select(r => $"{r["CName"]}:{r["TotalVehicle"]}:{r["TotalNetWeight"]}").ToList();
             Assert.Equal(expected.OrderBy(x => x), rows.OrderBy(x => x));
             Assert.Equal(expected[0].Split(':')[1], rows[0].Split(':')[1]);
-
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xls");
-            Assert.True(records.ExportForReport(param, path, weights).Result);
-            ISheet sheet = new HSSFWorkbook(File.OpenRead(path)).GetSheetAt(0);
-            Assert.Equal(new[] { "名称", "总皮重", "总毛重", "总净重", "总车次" }, sheet.GetRow(1).Cells.Select(c => c.StringCellValue));
-            Assert.Equal("合计:   总 皮重 : 43000    总 毛重 : 108000    总 净重 : 65000    总车次 : 4   ", sheet.GetRow(sheet.LastRowNum).GetCell(0).StringCellValue);
         }
 
         [Theory]
@@ -154,16 +165,6 @@ namespace CysaDex.Tests
             // Yesterday falls in the same period unless the period is a day or has just begun.
             param.Time = DateTime.Today.AddDays(-1);
             Assert.Equal(param.Time.Value.ToString(format) == DateTime.Today.ToString(format) ? 2 : 0, service.GetPageListForMonDayReport(param).AllCount);
-
-            param.Time = DateTime.Today;
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xls");
-            Assert.True(service.ExportForMonDayReport(param, path).Result);
-            ISheet sheet = new HSSFWorkbook(File.OpenRead(path)).GetSheetAt(0);
-            Assert.Equal("客户名称", sheet.GetRow(1).GetCell(0).StringCellValue);
-            Assert.Equal("合计：  总净重：65000    总皮重：43000   总毛重：108000    总车次：4", sheet.GetRow(4).GetCell(0).StringCellValue);
-
-            param.TimeType = "OutTime; drop table WeighRecord";
-            Assert.Throws<ArgumentException>(() => service.GetPageListForMonDayReport(param));
         }
     }
 }

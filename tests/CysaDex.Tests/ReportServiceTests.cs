@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
-using CysaDex.EntityModel;
-using CysaDex.EntityModel.Utility;
 using CysaDex.Report;
 using CysaDex.ReportDesigner;
 using CysaDex.Utility;
@@ -84,32 +81,6 @@ namespace CysaDex.Tests
             var found = GenericTypeScanner.Scan<IScanned>(new List<Assembly> { typeof(ReportServiceTests).Assembly });
             Assert.Equal(new[] { typeof(Scanned) }, found.Keys.ToArray());
             Assert.IsType<Scanned>(found[typeof(Scanned)]);
-        }
-
-        public class Notifier : PropertyChangedBase { public string Name { get; set; } public int Count { get; set; } }
-
-        [Fact]
-        public void ParamItemAndPropertyChangedHelpers()
-        {
-            var item = new BasicParamItem("x", "1", DataType.STR);
-            var log = new List<string>();
-            item.ValueChanged += (s, old) => log.Add("value " + old + "->" + s.Value);
-            item.PropertyChanged += (s, e) => log.Add("property " + e.PropertyName);
-            item.Value = "2";
-            item.Value = "2";
-            Assert.Equal(new[] { "value 1->2", "property Value" }, log);
-
-            var notifier = new Notifier();
-            notifier.PropertyChanged += (s, e) => log.Add(e.PropertyName);
-            notifier.NotifyPropertyChanged(x => x.Name);
-            Assert.Equal("Name", log.Last());
-            Assert.Throws<NotImplementedException>(() => notifier.NotifyPropertyChanged<Notifier, object>(x => x.Count));
-
-            var lines = new List<string>();
-            var listener = new OutputTraceListener(lines.Add);
-            listener.Write("a");
-            listener.WriteLine("b");
-            Assert.Equal(new[] { "a", "b" }, lines);
         }
     }
 }

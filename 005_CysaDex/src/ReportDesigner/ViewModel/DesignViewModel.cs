@@ -9,14 +9,13 @@ using Microsoft.Practices.Prism.ViewModel;
 namespace CysaDex.ReportDesigner.ViewModel
 {
     /// <summary>
-    /// 设计器的ViewModel：数据项、报表服务和打开磅单的委托
+    /// 设计器的ViewModel：数据项和打开磅单的委托（报表服务由画布持有，构造参数照DesinerMainWin的调用保留）
     /// </summary>
     public class DesignViewModel
     {
         public DesignViewModel(List<ReportParameter> dataItems, IReportService reportService, Action<ReportMeta> editReport)
         {
             DataItems = dataItems ?? new List<ReportParameter>();
-            ReportService = reportService;
             EditReport = editReport;
             DesignContext = new DesignContext();
             // 与ReportService.ShowDesignUI一样，把数据项交给各DesignMeta
@@ -27,8 +26,6 @@ namespace CysaDex.ReportDesigner.ViewModel
         /// 可绑定的数据项
         /// </summary>
         public List<ReportParameter> DataItems { get; private set; }
-
-        public IReportService ReportService { get; private set; }
 
         /// <summary>
         /// 在画布上打开磅单
