@@ -35,7 +35,7 @@ namespace CysaDex.DbHelper
         /// <summary>
         /// 数据库类型：按VersionType的版本（主数据库）
         /// </summary>
-        public static DBType DbType = System.Configuration.ConfigurationManager.AppSettings["VersionType"] == "单机版" ? DBType.Sqlite : DBType.SqlServer;
+        public static DBType DbType = Edition();
 
         /// <summary>
         /// 本实例的数据库类型
@@ -47,9 +47,17 @@ namespace CysaDex.DbHelper
         /// </summary>
         public SqlSugarHelper()
         {
-            var verType = System.Configuration.ConfigurationManager.AppSettings["VersionType"];
-            DbType = dbType = verType == "单机版" ? DBType.Sqlite : DBType.SqlServer;
+            DbType = dbType = Edition();
             InsSqlSugarHelper();
+        }
+
+        /// <summary>
+        /// VersionType给出的版本：单机版为Sqlite，其余为SqlServer
+        /// </summary>
+        private static DBType Edition()
+        {
+            var verType = System.Configuration.ConfigurationManager.AppSettings["VersionType"];
+            return verType == "单机版" ? DBType.Sqlite : DBType.SqlServer;
         }
 
         /// <summary>

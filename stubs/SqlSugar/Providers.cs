@@ -82,7 +82,7 @@ namespace SqlSugar
             string sql = InsertSql(schema, m_entities.Single(), out List<SugarParameter> parameters)
                 + (m_client.IsSqlServer ? "; select SCOPE_IDENTITY();" : "; select last_insert_rowid();");
             object identity = m_client.Ado.GetScalar(sql, parameters);
-            return identity == null || identity is DBNull ? 0 : Convert.ToInt32(identity);
+            return identity is DBNull ? 0 : Convert.ToInt32(identity);
         }
 
         private string InsertSql(TableSchema schema, T entity, out List<SugarParameter> parameters)
