@@ -22,17 +22,17 @@ namespace CysaDex.Business
         /// <returns></returns>
         public static Dictionary<string, string> GetLangBag()
         {
-            // The file is read only on the first call and kept for the life of the process. Edits
-            // to en.xml need a restart.
+            // The file is read only on the first call that loads it and kept for the life of the
+            // process. Edits to en.xml need a restart; a load that fails is tried again next call.
             if (LangBag == null)
             {
-                LangBag = new Dictionary<string, string>();
+                Dictionary<string, string> bag = new Dictionary<string, string>();
                 String path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Lang", "en.xml");
                 System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument(); //创建一个XML文档对象
                 System.Xml.XmlReaderSettings set = new System.Xml.XmlReaderSettings();
                 // Comments are skipped so that only elements remain under Root for the cast below.
                 set.IgnoreComments = true; //忽略文档里面的注释
-                System.Xml.XmlReader reader = System.Xml.XmlReader.Create(path, set);
+                using System.Xml.XmlReader reader = System.Xml.XmlReader.Create(path, set);
                 xmlDoc.Load(reader); //加载Xml文档
                 System.Xml.XmlNode rootNode = xmlDoc.SelectSingleNode("Root"); //获取根节点
                 System.Xml.XmlNodeList nodeList = rootNode.ChildNodes; //获取根节点下的所有子节点（亲儿子）
@@ -41,8 +41,9 @@ namespace CysaDex.Business
                     System.Xml.XmlElement xl = (System.Xml.XmlElement)xmlnode;
                     // Attribute cn is the key and sen is the translation. A missing attribute
                     // gives an empty string, and a repeated key keeps its last value.
-                    LangBag[xl.GetAttribute("cn").ToString()] = xl.GetAttribute("sen").ToString();
+                    bag[xl.GetAttribute("cn").ToString()] = xl.GetAttribute("sen").ToString();
                 }
+                LangBag = bag;
             }
             return LangBag;
         }
@@ -247,7 +248,7 @@ namespace CysaDex.Business
             {
                 foreach (Label item in listLabel)
                 {
-                    content = item.Content.ToString().Replace(" ", "");
+                    content = Convert.ToString(item.Content).Replace(" ", "");
                     // The full-width colon is stripped before lookup and added back after
                     // translation, so one key serves both "X" and "X：". Without a match, the label
                     // keeps its original text, including the colon.
@@ -317,11 +318,12 @@ namespace CysaDex.Business
             String content = "";
             if (menu != null)
             {
-                // Only two levels are translated: the top items and their direct children. Every
-                // entry is treated as a MenuItem.
+                // Only two levels are translated: the top items and their direct children. Entries
+                // that are not MenuItems, such as separators, are skipped.
                 foreach (Object obj in menu.Items)
                 {
                     MenuItem mi = obj as MenuItem;
+                    if (mi == null) continue;
                     content = mi.Header.ToString();
                     if (!String.IsNullOrEmpty(content) && dic.ContainsKey(content))
                     {
@@ -330,6 +332,7 @@ namespace CysaDex.Business
                     foreach (Object obj2 in mi.Items)
                     {
                         mi = obj2 as MenuItem;
+                        if (mi == null) continue;
                         content = mi.Header.ToString();
                         if (!String.IsNullOrEmpty(content) && dic.ContainsKey(content))
                         {
@@ -351,7 +354,7 @@ namespace CysaDex.Business
                 foreach (DataGridColumn dc in dg.Columns)
                 {
                     // Headers are looked up as they are, with no spaces removed.
-                    content = dc.Header.ToString();
+                    content = Convert.ToString(dc.Header);
                     if (!String.IsNullOrEmpty(content) && dic.ContainsKey(content))
                     {
                         dc.Header = dic[content];

@@ -160,7 +160,7 @@ namespace CysaDex.Business
                     dbm += string.IsNullOrEmpty(dt.Rows[i]["总毛重" + tempstr].ToString()) ? 0 : Convert.ToDouble(dt.Rows[i]["总毛重" + tempstr]);
                     iVehicle += string.IsNullOrEmpty(dt.Rows[i]["总车次"].ToString()) ? 0 : Convert.ToInt32(dt.Rows[i]["总车次"]);
                 }
-                string title = bizConfigService.GetEntityByKeyword("WeightReportHeader").Value;
+                string title = bizConfigService.GetEntityByKeyword("WeightReportHeader")?.Value;
                 String footer = "合计：  总净重：" + dbz.ToString() + "    总皮重：" + dbp.ToString() + "   总毛重：" + dbm.ToString() + "    总车次：" + iVehicle.ToString();
                 ExcelHelper.TableToExcel(dt, path, title, null, false, footer, 40);
                 re.Result = true;

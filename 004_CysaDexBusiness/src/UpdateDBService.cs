@@ -32,7 +32,7 @@ namespace CysaDex.Business
             //判断当前是sqlite还是sqlserver
             if (SqlSugarHelper.DbType == DBType.Sqlite)
             {
-                return UpdateLocSqliteDb(ref Msg);
+                return UpdataSqliteDb(ref Msg);
             }
             else
             {
@@ -63,7 +63,8 @@ namespace CysaDex.Business
                 try
                 {
                     string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SQL", "WiseWeight.xml");
-                    BaseUpdataSqliteDb(path, ref Msg);
+                    if (!BaseUpdataSqliteDb(path, ref Msg))
+                        return result;
 
                     #region 更新初始数据
 
@@ -103,6 +104,8 @@ namespace CysaDex.Business
             try
             {
                 List<DBTable> tables = GetDBTableList(path, ref Msg);
+                if (tables == null)
+                    return false;
                 string sql = "";
                 string fieldstr = "";
                 DataTable dt;
@@ -226,6 +229,8 @@ namespace CysaDex.Business
                     dalSqlServer = new SqlSugarHelper(DBType.SqlServer);
                     string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SQL", "WiseWeight.xml");
                     List<DBTable> tables = GetDBTableList(path, ref Msg);
+                    if (tables == null)
+                        return false;
                     string fieldstr = "";
                     DataTable dt;
                     List<string> tableNames = new List<string>();
@@ -293,7 +298,7 @@ namespace CysaDex.Business
                                 {
                                     if (!fileNames.Contains(fi.FiledName))
                                     {
-                                        sql = string.Format("ALTER  TABLE  dbo.{0} ADD   {1}", tb.TableName, GetSqlServerFiledSql(fi));
+                                        sql = string.Format("ALTER  TABLE  dbo.[{0}] ADD   {1}", tb.TableName, GetSqlServerFiledSql(fi));
                                         dalSqlServer.db.Ado.ExecuteCommand(sql);
                                     }
                                 }
@@ -335,6 +340,10 @@ namespace CysaDex.Business
                         dalSqlServer.db.Ado.ExecuteCommand(sb.ToString());
                     }
                 }
+                else
+                {
+                    return false;
+                }
                 return true;
             }
             catch (Exception ex)
@@ -358,7 +367,7 @@ namespace CysaDex.Business
                 XmlDocument xml = new XmlDocument();
                 XmlReaderSettings xmlr = new XmlReaderSettings();
                 xmlr.IgnoreComments = true;
-                XmlReader xmlrd = XmlReader.Create(path, xmlr);
+                using XmlReader xmlrd = XmlReader.Create(path, xmlr);
                 xml.Load(xmlrd);
                 XmlNode xn = xml.SelectSingleNode("Root");
                 System.Xml.XmlNodeList nodelist = xn.ChildNodes;
@@ -390,6 +399,7 @@ namespace CysaDex.Business
             {
                 Msg = string.Format("XML表结构不正确。");
                 SysLog.Info("【读取XML表结构】" + Msg + ex.Message);
+                return null;
             }
 
             return dbtbList;
@@ -459,17 +469,21 @@ namespace CysaDex.Business
         private string GetSqlServerFiledSql(DBField field)
         {
             string sql = field.FiledName;
+            string str = "";
             if (field.DataType == "string")
             {
                 sql += " nvarchar(" + field.Length.ToString() + ") ";
+                str = " default N'" + field.DefaultValue + "'";
             }
             else if (field.DataType == "int")
             {
                 sql += " int ";
+                str = " default " + field.DefaultValue;
             }
             else if (field.DataType == "decimal")
             {
                 sql += " decimal(18," + field.DecimalLength.ToString() + ") ";
+                str = " default " + field.DefaultValue;
             }
             else if (field.DataType == "datetime")
             {
@@ -494,6 +508,11 @@ namespace CysaDex.Business
             else
             {
                 sql += " NOT NULL ";
+            }
+            //默认值：新加的非空字段以它填充已有的行
+            if (!string.IsNullOrEmpty(field.DefaultValue))
+            {
+                sql += str;
             }
             return sql;
         }

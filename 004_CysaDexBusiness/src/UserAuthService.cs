@@ -73,7 +73,8 @@ namespace CysaDex.Business
                 dal.db.Ado.BeginTran();
                 //先清除原有的
                 bool a1 = deleteUserAuth(userName);
-                bool a2 = addUserAuthList(userAuths);
+                //空列表即清除全部权限
+                bool a2 = userAuths.Count == 0 || addUserAuthList(userAuths);
                 if (a1 && a2)
                 {
                     dal.db.Ado.CommitTran(); return true;

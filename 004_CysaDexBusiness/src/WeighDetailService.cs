@@ -67,7 +67,7 @@ namespace CysaDex.Business
             listParamValues.Add(param.EndTime.Value.AddDays(1).Date);
             // 公共属性查询
             var sql = @"select " + bizWeighFieldService.GetAllUsedFieldSql() +
-                @" from WeighRecord where " + param.TimeStr + ">{0} and " + param.TimeStr + "<={1}";
+                @" from WeighRecord where " + param.TimeStr + ">={0} and " + param.TimeStr + "<{1}";
 
             if (!string.IsNullOrEmpty(param.DataSource))
             {
@@ -216,6 +216,11 @@ namespace CysaDex.Business
             {
                 Dictionary<string, object> recordDict = new Dictionary<string, object>();
                 recordDict.Add("WeighNO", bizWeighRecordService.GetWeighNO());
+                if (string.IsNullOrEmpty((string)recordDict["WeighNO"]))
+                {
+                    msg = "生成称重单号失败";
+                    return false;
+                }
                 recordDict.Add("WeighMode", 1);
                 recordDict.Add("CreateTime", DateTime.Now);
                 recordDict.Add("FlowState", 1);
@@ -265,7 +270,7 @@ namespace CysaDex.Business
                 }
                 result = dal.db.Ado.ExecuteCommand(sqlsb.ToString(), listParam.ToArray()) > 0;
                 var info = result ? "保存重量成功" : "保存重量失败";
-                InsertOLog(userNow, info, "单号：" + recordDict["WeighNO"] + weight);
+                InsertOLog(UserName, info, "单号：" + recordDict["WeighNO"] + weight);
             }
             else
             {
@@ -318,7 +323,7 @@ namespace CysaDex.Business
                 result = dal.db.Ado.ExecuteCommand(sqlsb.ToString(), listParam.ToArray()) > 0;
 
                 var info = result ? "修改重量成功" : "修改重量失败";
-                InsertOLog(userNow, info, "单号：" + WeighNO + weight + weight1);
+                InsertOLog(UserName, info, "单号：" + WeighNO + weight + weight1);
             }
 
             //联想数据处理
@@ -394,12 +399,13 @@ namespace CysaDex.Business
             listParamValues.Add(param.EndTime.Value.AddDays(1).Date);
             // 公共属性查询
             var sql = @"select " + bizWeighFieldService.GetAllUsedFieldSql() +
-                @" from WeighRecord where " + param.TimeStr + ">{0} and " + param.TimeStr + "<={1}";
+                @" from WeighRecord where " + param.TimeStr + ">={0} and " + param.TimeStr + "<{1}";
 
             if (!string.IsNullOrEmpty(param.DataSource))
             {
+                //过磅数据含修正数据，与分页查询相同
                 listParamValues.Add(param.DataSource);
-                sql += " and WeighRecord.DataSource={" + (listParamValues.Count - 1) + "}";
+                sql += " and (WeighRecord.DataSource={" + (listParamValues.Count - 1) + "}" + (param.DataSource == "0" ? " or WeighRecord.DataSource=3)" : ")");
             }
             if (!string.IsNullOrEmpty(param.FlowState))
             {
@@ -449,8 +455,8 @@ namespace CysaDex.Business
                     for (int i = 0; i < data.Rows.Count; i++)
                     {
                         data.Rows[i]["NetWeight"] = Convert.ToDouble(data.Rows[i]["NetWeight"]) * Convert.ToDouble(WeightRatio);
-                        data.Rows[i]["PWeigh"] = Convert.ToDouble(data.Rows[i]["NetWeight"]) * Convert.ToDouble(WeightRatio);
-                        data.Rows[i]["MWeigh"] = Convert.ToDouble(data.Rows[i]["NetWeight"]) * Convert.ToDouble(WeightRatio);
+                        data.Rows[i]["PWeigh"] = Convert.ToDouble(data.Rows[i]["PWeigh"]) * Convert.ToDouble(WeightRatio);
+                        data.Rows[i]["MWeigh"] = Convert.ToDouble(data.Rows[i]["MWeigh"]) * Convert.ToDouble(WeightRatio);
                     }
                 }
 

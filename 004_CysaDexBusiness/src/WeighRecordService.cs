@@ -20,8 +20,8 @@ namespace CysaDex.Business
         string WeightUnit = "";
         decimal WeightRatio = 0;
         /// <summary>
-        /// Read once when the service is created. Every operation log written by this instance uses
-        /// this name.
+        /// Read once when the service is created. The operation logs of the methods that are given
+        /// no user name use this name.
         /// </summary>
         string userNow = ConfigurationManager.AppSettings["LastUserName"];
         public WeighRecordService()
@@ -225,6 +225,11 @@ namespace CysaDex.Business
                 //第一次称重
                 #region 
                 WeighNO = GetWeighNO();
+                if (string.IsNullOrEmpty(WeighNO))
+                {
+                    msg = "生成称重单号失败";
+                    return false;
+                }
                 Dictionary<string, object> dicAdd = new Dictionary<string, object>();
                 // In WeighMode 1 a single weighing completes the record. It is stored with
                 // FlowState 1 and never matched as open afterwards.
@@ -295,9 +300,8 @@ namespace CysaDex.Business
                 }
                 result = dal.db.Ado.ExecuteCommand(strSql.ToString(), listParam.ToArray()) > 0;
                 var resMsg = result?"第一次称重成功":"第一次称重失败";
-                // Logged under userNow, the name read from app settings at construction, not under
-                // the UserName passed in. This happens whether the insert succeeded or not.
-                InsertOLog(userNow, resMsg, "单号："+WeighNO+logMsg);
+                // Logged under the UserName passed in, whether the insert succeeded or not.
+                InsertOLog(UserName, resMsg, "单号："+WeighNO+logMsg);
                 #endregion
             }
             else
@@ -366,7 +370,7 @@ namespace CysaDex.Business
 
                 result = dal.db.Ado.ExecuteCommand(strSql.ToString(), listParam.ToArray()) > 0;
                 var resMsg = result ? "第二次称重成功" : "第二次称重失败";
-                InsertOLog(userNow, resMsg, "单号：" + WeighNO + logMsg);
+                InsertOLog(UserName, resMsg, "单号：" + WeighNO + logMsg);
                 //如果第二次称重时，如果PWeigh比MWeigh大，则交换两次称重数据,同时将皮重时间和皮重操作员也对应替换
                 WeighRecord entityWR2 = dal.db.Queryable<WeighRecord>().Where(p => p.WeighNO == entityWR.WeighNO && p.PWeigh > p.MWeigh).First();
                 if (entityWR2 != null)
@@ -606,8 +610,8 @@ namespace CysaDex.Business
             List<object> args = new List<object>();
             string SumWeightCols = "";
             // StartTime and EndTime must both have values. The range runs from StartTime's
-            // midnight to the midnight after EndTime, so a query ending on day 5 covers all of day
-            // 5.
+            // midnight up to, but not including, the midnight after EndTime, so a query ending on
+            // day 5 covers all of day 5.
             args.Add(param.StartTime.Value.Date);
             args.Add(param.EndTime.Value.AddDays(1).Date);
             string GroupByCol = "";
@@ -641,7 +645,7 @@ namespace CysaDex.Business
             }
             // {0} and {1} take the two dates in args. TotalVehicle counts finished, undeleted
             // records per group, and rows are sorted by it, largest first.
-            param.Table = "(select " + SumWeightCols + "COUNT(t1.WeighNO) as TotalVehicle,t1." + GroupByCol + " as CName from WeighRecord t1 where t1.FlowState=1 and t1.IsDelete=0 and t1.OutTime>={0} and t1.OutTime <={1}  group by t1." + GroupByCol + ")T";
+            param.Table = "(select " + SumWeightCols + "COUNT(t1.WeighNO) as TotalVehicle,t1." + GroupByCol + " as CName from WeighRecord t1 where t1.FlowState=1 and t1.IsDelete=0 and t1.OutTime>={0} and t1.OutTime <{1}  group by t1." + GroupByCol + ")T";
             param.Orders = "TotalVehicle desc";
             int totalCount = 0;
             string ExceptCol = "";
@@ -694,7 +698,7 @@ namespace CysaDex.Business
             }
             // Same grouping and date filter as GetPageListForReport. The two queries must change
             // together, or the export will not match the on-screen report.
-            param.Table = "(select  " + SumWeightCols + "COUNT(t1.WeighNO) as TotalVehicle,t1." + GroupByCol + " as CName from WeighRecord t1 where t1.FlowState=1 and t1.IsDelete=0 and t1.OutTime>={0} and t1.OutTime <={1}  group by t1." + GroupByCol + ")T";
+            param.Table = "(select  " + SumWeightCols + "COUNT(t1.WeighNO) as TotalVehicle,t1." + GroupByCol + " as CName from WeighRecord t1 where t1.FlowState=1 and t1.IsDelete=0 and t1.OutTime>={0} and t1.OutTime <{1}  group by t1." + GroupByCol + ")T";
             param.Orders = "TotalVehicle desc";
             param.ShowCols = "CName as '名称'," + SelectShowCols + " TotalVehicle as '总车次'";
             DataTable dtGet = dal.GetDataTable(param.Table, param.ShowCols, param.Orders, param.TopNum, null, args.ToArray());
@@ -724,7 +728,7 @@ namespace CysaDex.Business
                 {
                     strReport = strReport + " " + Lang.LangText("总") + " " + Lang.LangText( item.ShowName) + " : " + item.Total.ToString()+"   ";
                 }
-                var WeightReportHeader = bizConfigService.GetEntityByKeyword("WeightReportHeader").Value;
+                var WeightReportHeader = bizConfigService.GetEntityByKeyword("WeightReportHeader")?.Value;
                 strReport += " " + Lang.LangText("总车次") + " : " + SumVehicle.ToString() + "   ";
                 // Columns are renamed to their translated text only after the totals above have
                 // been read by their untranslated names.

@@ -73,6 +73,11 @@ namespace CysaDex.Tests
             Assert.Equal(4, weighed.AllCount);
             Assert.Equal(1, details.GetWeighDetailPageList(Records(dataSource: "3")).AllCount);
             Assert.Contains("修正称重", weighed.Data.Rows.Cast<DataRow>().Select(r => (string)r["DataSourceText"]).Concat(details.GetWeighDetailPageList(Records(dataSource: "0", page: 2)).Data.Rows.Cast<DataRow>().Select(r => (string)r["DataSourceText"])));
+            // The export takes the same records.
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xls");
+            Assert.True(details.ExportForRecordReport(Records(dataSource: "0"), path).Result);
+            ISheet sheet = new HSSFWorkbook(File.OpenRead(path)).GetSheetAt(0);
+            Assert.StartsWith("合计:  总车次 : 4 ", sheet.GetRow(sheet.LastRowNum).GetCell(0).StringCellValue);
         }
 
         [Fact]

@@ -18,6 +18,24 @@ namespace CysaDex.Tests
 
         static int Count(string table) => Convert.ToInt32(Query($"select count(*) from \"{table}\"").Rows[0][0]);
 
+        /// <summary>Runs an update while a shipped schema file holds a change, then puts the file back.</summary>
+        static bool UpdateWith(string file, Action<XElement> change, Func<UpdateDBService, bool> update)
+        {
+            string xmlPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SQL", file);
+            string original = File.ReadAllText(xmlPath);
+            try
+            {
+                XElement schema = XElement.Parse(original);
+                change(schema);
+                schema.Save(xmlPath);
+                return update(new UpdateDBService());
+            }
+            finally { File.WriteAllText(xmlPath, original); }
+        }
+
+        static XElement Field(string name) => new XElement("Field", new XAttribute("FiledName", name), new XAttribute("DataType", "string"), new XAttribute("Length", 50),
+            new XAttribute("DecimalLength", 0), new XAttribute("IsNULL", 1), new XAttribute("PrimaryKey", 0));
+
         [Fact]
         public void SetupCreatesEveryTableAndIsSafeToRunAgain()
         {
@@ -29,27 +47,33 @@ namespace CysaDex.Tests
             var counts = new[] { "SystemConfig", "WeighField", "User", "InstrumentSet" }.Select(Count).ToArray();
             Assert.Equal(new[] { 11, 16, 1, 1 }, counts);
 
-            string xmlPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SQL", "WiseWeight.xml");
-            string original = File.ReadAllText(xmlPath);
-            try
-            {
-                XElement schema = XElement.Parse(original);
-                schema.Elements("Table").Single(t => (string)t.Attribute("TableName") == "Goods")
-                    .Add(new XElement("Field", new XAttribute("FiledName", "Origin"), new XAttribute("DataType", "string"), new XAttribute("Length", 50),
-                        new XAttribute("DecimalLength", 0), new XAttribute("IsNULL", 1), new XAttribute("PrimaryKey", 0)));
-                schema.Save(xmlPath);
-                string msg = "";
-                Assert.True(new UpdateDBService().UpdataSqliteDb(ref msg), msg);
-            }
-            finally { File.WriteAllText(xmlPath, original); }
+            string msg = "";
+            Assert.True(UpdateWith("WiseWeight.xml", s => s.Elements("Table").Single(t => (string)t.Attribute("TableName") == "Goods").Add(Field("Origin")),
+                update => update.UpdataSqliteDb(ref msg)), msg);
 
             Assert.Contains(Query("PRAGMA table_info(Goods)").Rows.Cast<DataRow>(), r => (string)r["name"] == "Origin");
             Assert.Equal(counts, new[] { "SystemConfig", "WeighField", "User", "InstrumentSet" }.Select(Count));
 
-            new SqlSugarHelper().db.Ado.ExecuteCommand("drop table CameraSet");
+            // The standalone edition's update builds the business tables as well as the local ones.
+            new SqlSugarHelper().db.Ado.ExecuteCommand("drop table CameraSet; drop table Goods");
             string message = "";
             Assert.True(new UpdateDBService().UpdateDb(ref message), message);
             Assert.Equal(0, Count("CameraSet"));
+            Assert.Equal(0, Count("Goods"));
+        }
+
+        [Fact]
+        public void SchemaThatCannotBeAppliedFailsTheUpdate()
+        {
+            Db.Fresh();
+            string msg = "";
+            XElement RepeatedColumn() => new XElement("Table", new XAttribute("TableName", "Extra"), Field("A"), Field("A"));
+            // A business table that cannot be created, and a local one before the SQL Server part.
+            Assert.False(UpdateWith("WiseWeight.xml", s => s.Add(RepeatedColumn()), update => update.UpdataSqliteDb(ref msg)));
+            Assert.False(UpdateWith("LocalCfg.xml", s => s.Add(RepeatedColumn()), update => update.UpdataSqlserverDb(ref msg)));
+            // A field that does not read leaves the schema unread.
+            Assert.False(UpdateWith("WiseWeight.xml", s => s.Element("Table").Element("Field").SetAttributeValue("Length", "long"), update => update.UpdataSqliteDb(ref msg)));
+            Assert.Equal("XML表结构不正确。", msg);
         }
 
         [Fact]
@@ -109,12 +133,12 @@ namespace CysaDex.Tests
             Assert.True(auths.addUserAuthListUseTran(Rights("称重", "报表"), "ann"));
             Assert.True(auths.addUserAuthListUseTran(Rights("报表", "设置"), "ann"));
             Assert.Equal(new[] { "报表", "设置" }, auths.GetUserAuth("ann").Select(a => a.MenuName));
-
-            // Nothing to add rolls the deletion back, so the old rights stay.
-            Assert.False(auths.addUserAuthListUseTran(Rights(), "ann"));
-            Assert.Equal(new[] { "报表", "设置" }, auths.GetUserAuth("ann").Select(a => a.MenuName));
             Assert.Equal("设置", auths.GetEntityByMenuName("设置", "ann").MenuName);
             Assert.Null(auths.GetEntityByMenuName("称重", "ann"));
+
+            // An empty list takes every right away.
+            Assert.True(auths.addUserAuthListUseTran(Rights(), "ann"));
+            Assert.Empty(auths.GetUserAuth("ann"));
         }
     }
 }

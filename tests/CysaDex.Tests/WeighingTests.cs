@@ -180,6 +180,20 @@ namespace CysaDex.Tests
         }
 
         [Fact]
+        public void NoNumberNoRecord()
+        {
+            Db.Fresh();
+            new SqlSugarHelper().db.Ado.ExecuteCommand("delete from SystemConfig where Keyword = 'WeighNOCode'");
+            var bridge = new Weighbridge();
+            Assert.Null(bridge.Weigh(Weighbridge.Form("京J1", "", "20000")));
+            Assert.Equal("生成称重单号失败", bridge.Message);
+            string msg = "";
+            Assert.False(new WeighDetailService().Save("", "Ann", Weighbridge.Form("京J1", "9000", "20000", "11000"), new WeighFieldService().GetWeightFormFieldList(), bridge.History, bridge.Goods, bridge.Companies, bridge.Vehicles, ref msg));
+            Assert.Equal("生成称重单号失败", msg);
+            Assert.Equal(0L, Weighbridge.Query("select count(*) from WeighRecord").Rows[0][0]);
+        }
+
+        [Fact]
         public void RecordsArePrintedVoidedCompletedAndDeleted()
         {
             Db.Fresh();
