@@ -74,10 +74,14 @@ namespace CysaDex.ReportDesigner
                     ms.Position = 0L;
                     ms.SetLength(0L);
                     bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                    // The file is closed before WPF reads it back through UriSource.
+                    // The file is closed before WPF reads it back through UriSource. OnLoad reads it
+                    // during EndInit and lets it go, and IgnoreImageCache skips an image cached
+                    // earlier for the same path.
                     ms.Close();
                     BitmapImage bi = new BitmapImage();
                     bi.BeginInit();
+                    bi.CacheOption = BitmapCacheOption.OnLoad;
+                    bi.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
                     bi.UriSource = new Uri(fullFileName, System.UriKind.RelativeOrAbsolute);
                     bi.EndInit();
                     return bi;
@@ -116,7 +120,7 @@ namespace CysaDex.ReportDesigner
                 enc.Save(outStream);
                 // GDI+ needs a stream-backed Bitmap's stream to stay open. The copy below detaches
                 // the image before the using block disposes the stream.
-                Bitmap bitmap = new System.Drawing.Bitmap(outStream);
+                using Bitmap bitmap = new System.Drawing.Bitmap(outStream);
                 return new System.Drawing.Bitmap(bitmap);
             }
         }

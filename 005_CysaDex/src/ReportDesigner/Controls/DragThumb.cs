@@ -30,9 +30,9 @@ namespace CysaDex.ReportDesigner.Controls
         private void DragThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
             DesignerItem designerItem = DataContext as DesignerItem;
-            // Only items that are direct visual children of a DesignerCanvas are dragged;
+            // Only DesignerItems that are direct visual children of a DesignerCanvas are dragged;
             // otherwise designer is null and the drag is ignored.
-            DesignerCanvas designer = VisualTreeHelper.GetParent(designerItem) as DesignerCanvas;
+            DesignerCanvas designer = designerItem == null ? null : VisualTreeHelper.GetParent(designerItem) as DesignerCanvas;
 
             if (designerItem != null && designer != null && designerItem.IsSelected)
             {
@@ -79,7 +79,7 @@ namespace CysaDex.ReportDesigner.Controls
         private void DragThumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
             DesignerItem designerItem = DataContext as DesignerItem;
-            DesignerCanvas designer = VisualTreeHelper.GetParent(designerItem) as DesignerCanvas;
+            DesignerCanvas designer = designerItem == null ? null : VisualTreeHelper.GetParent(designerItem) as DesignerCanvas;
 
             if (designer != null)
             {
@@ -102,7 +102,7 @@ namespace CysaDex.ReportDesigner.Controls
                 DesignerCanvas designer = VisualTreeHelper.GetParent(designerItem) as DesignerCanvas;
 
                 IChildSelectable csp = designerItem.Content as IChildSelectable;
-                if (csp != null)
+                if (csp != null && designer != null)
                 {
                     csp.OnInvertSelecting(designer, e.GetPosition(designer));
                     if (csp.SelectedItems.Count() == 0)

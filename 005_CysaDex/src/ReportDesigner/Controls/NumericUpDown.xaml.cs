@@ -42,7 +42,7 @@ namespace CysaDex.ReportDesigner.Controls
 
         /// <summary>
         /// Increment, MaxValue and MinValue are plain CLR properties, so they cannot be binding
-        /// targets and all start at 0 unless set.
+        /// targets. Increment and MinValue start at 0 and MaxValue at double.MaxValue unless set.
         /// </summary>
         public double Increment
         {
@@ -54,7 +54,7 @@ namespace CysaDex.ReportDesigner.Controls
         {
             get;
             set;
-        }
+        } = double.MaxValue;
         public double MinValue
         {
             get;
@@ -68,7 +68,7 @@ namespace CysaDex.ReportDesigner.Controls
         {
             double value = Value + Increment;
 
-            if (value > MaxValue) // MaxValue should be 0 if not specified!
+            if (value > MaxValue)
                 this.Value = (double)MaxValue;
             else
                 this.Value = value;

@@ -133,8 +133,8 @@ namespace CysaDex.ReportDesigner.Controls
             double interval = DpiX / 25.4;
             // The label is the millimetre count of curPixel, e.g. 37.8 px / 3.78 gives "10".
             // Because curPixel starts at CountShift, the shift changes the numbering too. Font
-            // size is 30% of Height.
-            FormattedText text = new FormattedText(Math.Truncate(curPixel / interval).ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Arial"), Height * 3 / 10, Brushes.DimGray);
+            // size is 30% of ActualHeight.
+            FormattedText text = new FormattedText(Math.Truncate(curPixel / interval).ToString(CultureInfo.CurrentCulture), CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Arial"), ActualHeight * 3 / 10, Brushes.DimGray);
             text.SetFontWeight(FontWeights.Bold);
             text.TextAlignment = TextAlignment.Center;
             Pen pen = new Pen(MarksBrush, 1);
@@ -146,13 +146,13 @@ namespace CysaDex.ReportDesigner.Controls
                 // so major ticks sit on absolute multiples rather than counting from the start.
                 if (Math.Abs(curPixel % (Interval * interval * 10)) < interval)
                 {
-                    drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, 0), new Point(((curPixel - CountShift) * Zoom) / 100, (Height * 3) / (5)));
-                    drawingContext.DrawText(text, new Point(((curPixel - CountShift) * Zoom) / 100, Height - text.Height));
+                    drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, 0), new Point(((curPixel - CountShift) * Zoom) / 100, (ActualHeight * 3) / (5)));
+                    drawingContext.DrawText(text, new Point(((curPixel - CountShift) * Zoom) / 100, ActualHeight - text.Height));
                 }
                 else
-                    if (Math.Abs(curPixel % (Interval * interval * 5)) < interval) drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, 0), new Point(((curPixel - CountShift) * Zoom) / 100, (Height * 2) / (5)));
+                    if (Math.Abs(curPixel % (Interval * interval * 5)) < interval) drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, 0), new Point(((curPixel - CountShift) * Zoom) / 100, (ActualHeight * 2) / (5)));
                     else
-                        drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, 0), new Point(((curPixel - CountShift) * Zoom) / 100, Height / (4)));
+                        drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, 0), new Point(((curPixel - CountShift) * Zoom) / 100, ActualHeight / (4)));
             }
             else
             {
@@ -160,13 +160,13 @@ namespace CysaDex.ReportDesigner.Controls
                 // top, with fixed 10 mm and 5 mm spacing regardless of Interval.
                 if (Math.Abs(curPixel % (10 * interval)) < interval)
                 {
-                    drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, Height * 2 / 5), new Point(((curPixel - CountShift) * Zoom) / 100, Height));
+                    drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, ActualHeight * 2 / 5), new Point(((curPixel - CountShift) * Zoom) / 100, ActualHeight));
                     drawingContext.DrawText(text, new Point(((curPixel - CountShift) * Zoom) / 100, 0));
                 }
                 else
-                    if (Math.Abs(curPixel % (5 * interval)) < interval) drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, Height * 3 / (5)), new Point(((curPixel - CountShift) * Zoom) / 100, Height));
+                    if (Math.Abs(curPixel % (5 * interval)) < interval) drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, ActualHeight * 3 / (5)), new Point(((curPixel - CountShift) * Zoom) / 100, ActualHeight));
                     else
-                        drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, Height * 3 / (4)), new Point(((curPixel - CountShift) * Zoom) / 100, Height));
+                        drawingContext.DrawLine(pen, new Point(((curPixel - CountShift) * Zoom) / 100, ActualHeight * 3 / (4)), new Point(((curPixel - CountShift) * Zoom) / 100, ActualHeight));
             }
 
         }

@@ -78,7 +78,8 @@ namespace CysaDex.ReportDesigner.DesignProvider
                 //创建文件目录：
                 string baseDirectory = ReportHelp.GetReportImageFileDirectory();
                 if (!Directory.Exists(baseDirectory)) Directory.CreateDirectory(baseDirectory);
-                string fileName = openDialog.SafeFileName;
+                //加前缀使同名而不同的图片不互相覆盖
+                string fileName = Guid.NewGuid().ToString("N") + "_" + openDialog.SafeFileName;
                 string imagePath = System.IO.Path.Combine(baseDirectory, fileName);
 
                 File.Copy(openDialog.FileName, imagePath, true);
@@ -171,7 +172,7 @@ namespace CysaDex.ReportDesigner.DesignProvider
                         string imageFile = result.Tag as string;
                         if (string.IsNullOrEmpty(imageFile) && result.Source is BitmapImage)
                         {
-                            result.Tag = imageFile = (result.Source as BitmapImage).UriSource.AbsolutePath;
+                            result.Tag = imageFile = (result.Source as BitmapImage).UriSource.LocalPath;
                         }
                         if (string.IsNullOrEmpty(imageFile))
                         {
@@ -234,7 +235,8 @@ namespace CysaDex.ReportDesigner.DesignProvider
                 //创建文件目录：
                 string baseDirectory = ReportHelp.GetReportImageFileDirectory();
                 if (!Directory.Exists(baseDirectory)) Directory.CreateDirectory(baseDirectory);
-                string fileName = openDialog.SafeFileName;
+                //加前缀使同名而不同的图片不互相覆盖
+                string fileName = Guid.NewGuid().ToString("N") + "_" + openDialog.SafeFileName;
                 string imagePath = System.IO.Path.Combine(baseDirectory, fileName);
                 File.Copy(openDialog.FileName, imagePath, true);
                 img.Tag = fileName;
