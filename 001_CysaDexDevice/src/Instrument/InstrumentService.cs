@@ -89,6 +89,7 @@ namespace CysaDex.Device.Instrument
             catch (Exception ex)
             {
                 SysLog.Error("【打开串口】" + ex);
+                Close();
                 return false;
             }
         }
@@ -123,6 +124,9 @@ namespace CysaDex.Device.Instrument
 
         private void TimerForReceiveData(object sender, ElapsedEventArgs e)
         {
+            // A tick that comes while the previous one is still reading is skipped, so one tick at
+            // a time works on listByte.
+            if (!Monitor.TryEnter(listByte)) return;
             try
             {
                 Byte[] _buffer = new Byte[256];
@@ -158,12 +162,16 @@ namespace CysaDex.Device.Instrument
                     }
                 }
 
-                if (flag) queueHexData.Enqueue(_hexData);
+                if (flag) lock (queueHexData) queueHexData.Enqueue(_hexData);
 
             }
             catch (Exception ex)
             {
                 SysLog.Error("【读取串口数据】【TimerForReceiveData】" + ex);
+            }
+            finally
+            {
+                Monitor.Exit(listByte);
             }
         }
 
@@ -261,17 +269,21 @@ namespace CysaDex.Device.Instrument
             {
                 if (this.queueHexData != null)
                 {
-                    if (this.queueHexData.Count > 0)
+                    // The timer's thread enqueues while the caller dequeues.
+                    lock (this.queueHexData)
                     {
-                        // One frame per call; a frame that fails to parse is dropped, and weight
-                        // is then left at 0 by TryParse.
-                        byte[] _HexArray = this.queueHexData.Dequeue();
-
-                        if (_HexArray != null && _HexArray.Length > 0)
+                        if (this.queueHexData.Count > 0)
                         {
-                            if (this.TryParse(_HexArray, out weight))
+                            // One frame per call; a frame that fails to parse is dropped, and weight
+                            // is then left at 0 by TryParse.
+                            byte[] _HexArray = this.queueHexData.Dequeue();
+
+                            if (_HexArray != null && _HexArray.Length > 0)
                             {
-                                return true;
+                                if (this.TryParse(_HexArray, out weight))
+                                {
+                                    return true;
+                                }
                             }
                         }
                     }
