@@ -197,7 +197,7 @@ namespace ExcelTemplatePrinter
                 for (int index = 0; index < _dataReader.FieldCount; index++)
                 {
                     if (_dataReader.IsDBNull(index))
-                        this.DataVariables.Add(_dataReader.GetName(index), string.Empty);
+                        this.DataVariables.Add(_dataReader.GetName(index).ToLower(), string.Empty);
                     else
                         this.DataVariables.Add(_dataReader.GetName(index).ToLower(), (_dataReader.GetFieldType(index).Name.Equals("DateTime")
                             ? DateTime.Parse(_dataReader.GetValue(index).ToString()).ToString("yyyy年MM月dd日") : _dataReader.GetValue(index).ToString()));

@@ -16,7 +16,7 @@ namespace ExcelTemplatePrinter
 
             try
             {
-                FileStream stream = new FileStream(fullPath, FileMode.Open);
+                FileStream stream = new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
                 return stream;
             }

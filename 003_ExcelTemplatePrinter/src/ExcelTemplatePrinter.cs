@@ -67,15 +67,18 @@ namespace ExcelTemplatePrinter
                 #endregion
 
                 int printSheetCount;
+                int firstVisible = 0;
 
                 try
                 {
                     printSheetCount = PrintDataToStream(wk, excelTemplateInfoList,globalVariables);
 
-                    // Makes the first sheet the one shown and selected when the file opens.
-                    wk.FirstVisibleTab = 0;
-                    wk.SetActiveSheet(0);
-                    wk.SetSelectedTab(0);
+                    // Makes the first sheet that is not hidden the one shown and selected when the
+                    // file opens.
+                    while (firstVisible < wk.NumberOfSheets - 1 && wk.IsSheetHidden(firstVisible)) firstVisible++;
+                    wk.FirstVisibleTab = firstVisible;
+                    wk.SetActiveSheet(firstVisible);
+                    wk.SetSelectedTab(firstVisible);
                 }
                 catch (Exception ex)
                 {
@@ -85,7 +88,7 @@ namespace ExcelTemplatePrinter
                 }
 
                 if (printSheetCount > 0)
-                    wk.SetActiveSheet(0);
+                    wk.SetActiveSheet(firstVisible);
 
                 // The workbook is serialized to memory first, so the output file is only created
                 // after serialization succeeds.

@@ -115,13 +115,14 @@ namespace CysaDex.Tests
         [Fact]
         public void FormulasWidenOverLoopRowsAndTakeVariables()
         {
-            var tpl = Template(wb => wb.GetSheet("F").CreateRow(2).CreateCell(5).SetCellFormula("SUM(F2:H2)"),
+            var tpl = Template(wb => { IRow row = wb.GetSheet("F").CreateRow(2); row.CreateCell(5).SetCellFormula("SUM(F2:H2)"); row.CreateCell(6).SetCellFormula("SUM(F2:G2)+COUNT(F2:H2)"); },
                 ("F", new[] { new[] { "=[a]*[b]" }, new[] { null, null, null, null, null, "{Net}", "{Net}", "{Net}" } }));
 
             ISheet sheet = Print(tpl, new[] { new ExcelTemplateInfo("F", null, Trucks(5)) }, new Hashtable { ["a"] = "6", ["b"] = "7" }).GetSheet("F");
 
             Assert.Equal("6*7", sheet.GetRow(0).GetCell(0).CellFormula);
             Assert.Equal("SUM(F2:H6)", sheet.GetRow(6).GetCell(5).CellFormula);
+            Assert.Equal("SUM(F2:G6)+COUNT(F2:H6)", sheet.GetRow(6).GetCell(6).CellFormula);
 
             // Filled from one record there are no loop rows: a one-row range stays as written.
             var one = Template(wb => wb.GetSheet("One").GetRow(0).CreateCell(2).SetCellFormula("SUM(A1:B1)"), ("One", new[] { new[] { "<Net>", "<Net>" } }));
@@ -197,6 +198,8 @@ namespace CysaDex.Tests
             File.WriteAllBytes(path, Template(null, ("S", new[] { new[] { "x" } })).ToArray());
             try
             {
+                // A shared template is often read-only.
+                File.SetAttributes(path, FileAttributes.ReadOnly);
                 using (Stream stream = ExcelTemplateManager.GetTemplateSteam(name))
                     Assert.Equal("S", new HSSFWorkbook(stream).GetSheetName(0));
                 Assert.Null(ExcelTemplateManager.GetTemplateSteam(name + "missing"));

@@ -65,9 +65,10 @@ namespace ExcelTemplatePrinter.Expressions
                     cell = string.Empty;
                     cell2 = string.Empty;
 
-                    for (int index = colonIndex - 1; index >= 0; index--)
+                    // The bound includes -1 so a range starting the formula is still closed.
+                    for (int index = colonIndex - 1; index >= -1; index--)
                     {
-                        if (!char.IsLetterOrDigit(formatFormula, index))
+                        if (index == -1 || !char.IsLetterOrDigit(formatFormula, index))
                         {
                             cell = formatFormula.Substring(index + 1, colonIndex - index-1);
                             break;
@@ -97,17 +98,21 @@ namespace ExcelTemplatePrinter.Expressions
                 for (int i = 0; i < cellrowAxis.Count; i++)
                 {
                     cell = cellrowAxis.GetKey(i);
-                    cell2 = cellrowAxis.Get(i);
-                    oldFormula = string.Format("{0}:{1}", cell, cell2);
-
-                    firstCellRowIndex = GetCellRowIndex(cell);
-                    lastCellRowIndex = GetCellRowIndex(cell2);
-
-                    if (this._loopCount > 0 && firstCellRowIndex >= 0 && lastCellRowIndex >= 0 && firstCellRowIndex == lastCellRowIndex)
+                    // A start cell of several ranges holds each of their end cells.
+                    foreach (string endCell in cellrowAxis.GetValues(i))
                     {
-                        // Replace rewrites every occurrence of the same range text. Only the
-                        // digits of the end cell change, e.g. "H2" becomes "H6".
-                        formatFormula = formatFormula.Replace(oldFormula, string.Format("{0}:{1}", cell, cell2.Replace(lastCellRowIndex.ToString(), Convert.ToString(firstCellRowIndex + this._loopCount - 1))));
+                        cell2 = endCell;
+                        oldFormula = string.Format("{0}:{1}", cell, cell2);
+
+                        firstCellRowIndex = GetCellRowIndex(cell);
+                        lastCellRowIndex = GetCellRowIndex(cell2);
+
+                        if (this._loopCount > 0 && firstCellRowIndex >= 0 && lastCellRowIndex >= 0 && firstCellRowIndex == lastCellRowIndex)
+                        {
+                            // Replace rewrites every occurrence of the same range text. Only the
+                            // digits of the end cell change, e.g. "H2" becomes "H6".
+                            formatFormula = formatFormula.Replace(oldFormula, string.Format("{0}:{1}", cell, cell2.Replace(lastCellRowIndex.ToString(), Convert.ToString(firstCellRowIndex + this._loopCount - 1))));
+                        }
                     }
                 }
 
