@@ -15,7 +15,7 @@ namespace ExcelTemplatePrinter
         /// </summary>
         public static ICellPrinter CreateCellPrinter(ICell cell, ExcelTemplateContext context)
         {
-            ICellPrinter cellRowValue = null;
+            ICellPrinter cellPrinter = null;
 
             try
             {
@@ -23,33 +23,33 @@ namespace ExcelTemplatePrinter
                     throw new Exception("对应的单元格不能为Null值");
 
                 if (cell.CellType.Equals(NPOI.SS.UserModel.CellType.Formula) && !string.IsNullOrEmpty(cell.CellFormula))
-                    cellRowValue =new CellPrinters.FormulaCellPrinter(cell, context);
+                    cellPrinter =new CellPrinters.FormulaCellPrinter(cell, context);
                 else
                 {
                     // Comparison uses the cell's text trimmed of surrounding spaces.
                     string cellValue = cell.ToString().Trim();
 
                     if (cellValue.StartsWith("="))
-                        cellRowValue = new CellPrinters.FormulaCellPrinter(cell, context);       
+                        cellPrinter = new CellPrinters.FormulaCellPrinter(cell, context);       
                     else if (cellValue.IndexOf(Expressions.LoopRowExpression.PREFEX) >= 0 &&
                         cellValue.IndexOf(Expressions.LoopRowExpression.SUFFIX) > 0)
-                        cellRowValue = new CellPrinters.LoopRowCellPrinter(cell, context);
+                        cellPrinter = new CellPrinters.LoopRowCellPrinter(cell, context);
                     else if (cellValue.IndexOf(Expressions.VariableExpression.PREFEX) >= 0 &&
                         cellValue.IndexOf(Expressions.VariableExpression.SUFFIX) > 0)
-                        cellRowValue = new CellPrinters.VariableleCellPrinter(cell, context);
+                        cellPrinter = new CellPrinters.VariableleCellPrinter(cell, context);
                     else if (cellValue.IndexOf(Expressions.LoopDataExpression.PREFEX) >= 0 &&
                        cellValue.IndexOf(Expressions.LoopDataExpression.SUFFIX) > 0)
-                        cellRowValue = new CellPrinters.LoopDataCellPrinter(cell, context);
+                        cellPrinter = new CellPrinters.LoopDataCellPrinter(cell, context);
                     else
-                        cellRowValue = new CellPrinters.LabelCellPrinter(cell, context);
+                        cellPrinter = new CellPrinters.LabelCellPrinter(cell, context);
                 }
             }
             catch (Exception ex)
             {
-                cellRowValue = new CellPrinters.MissCellPrinter(cell, context, ex);
+                cellPrinter = new CellPrinters.MissCellPrinter(cell, context, ex);
             }
 
-            return cellRowValue;
+            return cellPrinter;
         }
     }
 }

@@ -35,8 +35,7 @@ namespace CysaDex.ReportDesigner
             writer.Options.Margin = 0;
             BitMatrix bm = writer.Encode(msg);
             //转成bitmap
-            Bitmap b8 = writer.Write(bm);
-            return b8;
+            return writer.Write(bm);
         }
 
         /// <summary>
@@ -54,8 +53,7 @@ namespace CysaDex.ReportDesigner
             ZXing.Common.BitMatrix bm = writer.encode(msg, ZXing.BarcodeFormat.CODE_39, width, height);
             BarcodeWriter writer2 = new BarcodeWriter();
             // Write(BitMatrix) only renders the matrix, so this writer needs no Format.
-            Bitmap b8 = writer2.Write(bm);
-            return b8;
+            return writer2.Write(bm);
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace CysaDex.ReportDesigner.Controls
             double value = Value + Increment;
 
             if (value > MaxValue)
-                this.Value = (double)MaxValue;
+                this.Value = MaxValue;
             else
                 this.Value = value;
         }
@@ -83,7 +83,7 @@ namespace CysaDex.ReportDesigner.Controls
             double value = Value - Increment;
 
             if (value < MinValue)
-                this.Value = (double)MinValue;
+                this.Value = MinValue;
             else
                 this.Value = value;
         }
